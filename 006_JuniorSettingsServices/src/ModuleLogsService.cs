@@ -1,0 +1,99 @@
+using System.Net.Http.Json;
+using Junior.Core.Contracts;
+using Junior.Core.Logging;
+using Microsoft.Extensions.Logging;
+
+namespace Junior.Settings.Services;
+
+/// <summary>
+/// Serves recent log entries for this service from its in-memory buffer and for other modules over
+/// HTTP.
+/// </summary>
+public sealed class ModuleLogsService
+{
+	public const string SelfName = "settings";
+
+	private readonly IHttpClientFactory httpFactory;
+
+	private readonly ModuleDirectory directory;
+
+	private readonly RecentLogBuffer ownBuffer;
+
+	public ModuleLogsService(
+			IHttpClientFactory httpFactory,
+			ModuleDirectory directory,
+			RecentLogBuffer ownBuffer)
+	{
+		this.httpFactory = httpFactory;
+		this.directory = directory;
+		this.ownBuffer = ownBuffer;
+	}
+
+	public IReadOnlyList<string> ModuleNames
+	{
+		get
+		{
+			// This service is listed first, ahead of the configured modules.
+			List<string> names = new()
+			{
+				SelfName
+			};
+			names.AddRange(directory.Targets.Select(selector: t => t.Name));
+			return names.AsReadOnly();
+		}
+	}
+
+	public async Task<ModuleLogsDto?> GetAsync(
+			string module,
+			string? minLevel,
+			int take,
+			CancellationToken ct)
+	{
+		// The own name is matched before the directory, so a configured module also named
+		// "settings" can never be reached here.
+		if (string.Equals(a: module, b: SelfName,
+				comparisonType: StringComparison.OrdinalIgnoreCase))
+		{
+			// An unparsable or missing level means no floor, i.e. all levels.
+			LogLevel? floor = Enum.TryParse(
+							value: minLevel, ignoreCase: true,
+							out LogLevel level)
+					? level
+					: null;
+			return new() {
+					Module = SelfName,
+					Entries = ownBuffer.Snapshot(minLevel: floor, take: take
+			)};
+		}
+
+		ModuleTarget? target = directory.Find(name: module);
+		if (target is null)
+			return null;
+
+		ModuleLogsDto result = new() {
+				Module = target.Name
+		};
+		HttpClient http =
+				httpFactory.CreateClient(
+						name: ModuleDirectory.ClientName(module: target.Name));
+		try
+		{
+			string query = $"/logs/recent?take={take}" + (minLevel is { Length: > 0 }
+					? "&minLevel=" + Uri.EscapeDataString(stringToEscape: minLevel)
+					: "");
+			result.Entries =
+					await http.GetFromJsonAsync<List<LogEntryDto>>(
+							requestUri: query, cancellationToken: ct)
+							?? [];
+		}
+		catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException
+				or OperationCanceledException)
+		{
+			// Failures are reported in the result instead of thrown, so one dead module does not
+			// break the page; cancellation is reported as a timeout.
+			result.Error = ex is HttpRequestException ? "nem elérhető" : "időtúllépés";
+		}
+
+		return result;
+	}
+}

@@ -1,0 +1,100 @@
+using System.Net.Http.Json;
+using Junior.Core.Contracts;
+
+namespace Junior.Settings.Services;
+
+/// <summary>
+/// Reads and writes rate limits and security policy of any configured module; an unknown module
+/// name returns null.
+/// </summary>
+public sealed class RuntimeConfigService
+{
+	private readonly IHttpClientFactory httpFactory;
+
+	private readonly ModuleDirectory directory;
+
+	public RuntimeConfigService(IHttpClientFactory httpFactory, ModuleDirectory directory)
+	{
+		this.httpFactory = httpFactory;
+		this.directory = directory;
+	}
+
+	public async Task<RateLimitConfigDto?> GetRateLimitsAsync(
+			string module,
+			CancellationToken ct)
+	{
+		HttpClient? http = ClientFor(module: module);
+		if (http is null)
+			return null;
+		RateLimitConfigDto? dto =
+				await http.GetFromJsonAsync<RateLimitConfigDto>(
+						requestUri: "/api/runtime-config/rate-limits",
+						cancellationToken: ct);
+		// An empty response body becomes a default config, so null means only an unknown module.
+		return dto ?? new();
+	}
+
+	public async Task<RateLimitConfigDto?> SetRateLimitsAsync(
+			string module,
+			RateLimitConfigDto dto,
+			CancellationToken ct)
+	{
+		HttpClient? http = ClientFor(module: module);
+		if (http is null)
+			return null;
+
+		using HttpResponseMessage resp = await http.PutAsJsonAsync(
+				requestUri: "/api/runtime-config/rate-limits", value: dto,
+				cancellationToken: ct);
+		// Unlike the getters, failed writes throw rather than return null.
+		resp.EnsureSuccessStatusCode();
+
+		RateLimitConfigDto? updated =
+				await resp.Content.ReadFromJsonAsync<RateLimitConfigDto>(
+						cancellationToken: ct);
+		// If the module echoes no body, the submitted values are returned as if applied.
+		return updated ?? dto;
+	}
+
+	public async Task<SecurityPolicyDto?> GetSecurityPolicyAsync(
+			string module,
+			CancellationToken ct)
+	{
+		HttpClient? http = ClientFor(module: module);
+		if (http is null)
+			return null;
+		SecurityPolicyDto? dto =
+				await http.GetFromJsonAsync<SecurityPolicyDto>(
+						requestUri: "/api/runtime-config/security-policy",
+						cancellationToken: ct);
+		return dto ?? new();
+	}
+
+	public async Task<SecurityPolicyDto?> SetSecurityPolicyAsync(
+			string module,
+			SecurityPolicyDto dto,
+			CancellationToken ct)
+	{
+		HttpClient? http = ClientFor(module: module);
+		if (http is null)
+			return null;
+
+		using HttpResponseMessage resp = await http.PutAsJsonAsync(
+				requestUri: "/api/runtime-config/security-policy", value: dto,
+				cancellationToken: ct);
+		resp.EnsureSuccessStatusCode();
+
+		SecurityPolicyDto? updated =
+				await resp.Content.ReadFromJsonAsync<SecurityPolicyDto>(
+						cancellationToken: ct);
+		return updated ?? dto;
+	}
+
+	private HttpClient? ClientFor(string module)
+	{
+		ModuleTarget? target = directory.Find(name: module);
+		return target is null
+				? null
+				: httpFactory.CreateClient(name: ModuleDirectory.ClientName(module: target.Name));
+	}
+}
