@@ -37,6 +37,7 @@ namespace Junior.Datarouter.Data
         public DbSet<RuntimeSetting>    RuntimeSettings     => Set<RuntimeSetting>();
         public DbSet<Consent>           Consents            => Set<Consent>();
         public DbSet<PostalCode>        PostalCodes         => Set<PostalCode>();
+        public DbSet<LegalDocumentVersion> LegalDocumentVersions => Set<LegalDocumentVersion>();
 
         protected override void OnModelCreating(ModelBuilder b)
         {
@@ -411,6 +412,16 @@ namespace Junior.Datarouter.Data
                  .HasForeignKey(x => x.RegistrationBatchId)
                  .OnDelete(DeleteBehavior.SetNull);
                 e.HasIndex(x => x.CreatedAt);
+            });
+
+            // ----- Legal documents (privacy policy, exam rules): every publish is a new version -----
+            b.Entity<LegalDocumentVersion>(e => {
+                e.HasKey(x => x.LegalDocumentVersionId);
+                e.Property(x => x.DocumentKey).HasMaxLength(40);
+                e.Property(x => x.Title).HasMaxLength(200);
+                e.Property(x => x.PublishedBy).HasMaxLength(256);
+                // Two publishes from the same base version collide here; the loser gets stale_version.
+                e.HasIndex(x => new { x.DocumentKey, x.Version }).IsUnique();
             });
 
 }
