@@ -30,5 +30,8 @@ app.MapModuleChangelog("datarouter");
 app.MapRoutingInfo("datarouter");
 app.MapGdprEndpoints();
 app.MapLegalDocumentEndpoints();
+app.MapMailRuleEndpoints();
+app.MapEmailOutboxEndpoints();
+app.MapRuntimeConfigEndpoints();
 
 app.Run();

@@ -16,12 +16,23 @@ public class MailRule
     public DateTime UpdatedAt { get; set; }
 }
 
+/// <summary>
+/// A queued message. Its status follows from the row: sent once SentAt is set, stuck when
+/// AttemptCount reached the sender's limit, retrying after a failed attempt, else pending.
+/// </summary>
 public class EmailOutbox
 {
     public int EmailOutboxId { get; set; }
     public string? RuleKey { get; set; }
     public string To { get; set; } = "";
+    public string? ToName { get; set; }
+    public string Subject { get; set; } = "";
+    public string Body { get; set; } = "";
+    public bool IsHtml { get; set; }
+    public DateTime CreatedAt { get; set; }
     public DateTime? SentAt { get; set; }
+    public int AttemptCount { get; set; }
+    public string? LastError { get; set; }
     public ICollection<EmailOutboxAttachment> Attachments { get; set; } = new List<EmailOutboxAttachment>();
 }
 
@@ -32,4 +43,6 @@ public class EmailOutboxAttachment
     public EmailOutbox? EmailOutbox { get; set; }
     public string FileName { get; set; } = "";
     public string? ContentType { get; set; }
+    /// <summary>May be emptied once the message is sent; the file name stays.</summary>
+    public byte[]? Content { get; set; }
 }

@@ -4,6 +4,7 @@ using Junior.Datarouter.Data;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Junior.Datarouter.Tests;
@@ -14,8 +15,6 @@ namespace Junior.Datarouter.Tests;
 /// </summary>
 public sealed class DatarouterHost : WebApplicationFactory<JuniorDbContext>
 {
-    public const string SigningKey = "test-signing-key-of-at-least-32-bytes!!";
-
     public string DatabaseFile { get; } = Path.Combine(Path.GetTempPath(), $"junior-{Guid.NewGuid():N}.db");
 
     public DatarouterHost() => RunBundle(DatabaseFile);
@@ -29,16 +28,19 @@ public sealed class DatarouterHost : WebApplicationFactory<JuniorDbContext>
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseSetting("ConnectionStrings:Junior", $"Data Source={DatabaseFile};Pooling=False");
-        builder.UseSetting("ComponentAuth:SigningKey", SigningKey);
     }
 
     /// <summary>A client with a token for <paramref name="audience"/>, acting for <paramref name="user"/>.</summary>
     public HttpClient Client(string? user = null, string audience = "junior-datarouter")
     {
-        var client = CreateDefaultClient(new ComponentTokenHandler(new ComponentAuthOptions { SigningKey = SigningKey }, audience));
+        var client = CreateDefaultClient(new ComponentTokenHandler(Auth(Services), audience));
         if (user is not null) client.DefaultRequestHeaders.Add(ActingUserForwardingHandler.HeaderName, user);
         return client;
     }
+
+    /// <summary>The shared key of the host's own settings.</summary>
+    public static ComponentAuthOptions Auth(IServiceProvider services) =>
+        services.GetRequiredService<IConfiguration>().GetSection("ComponentAuth").Get<ComponentAuthOptions>()!;
 
     public JuniorDbContext Db() => Services.GetRequiredService<IDbContextFactory<JuniorDbContext>>().CreateDbContext();
 
