@@ -33,5 +33,6 @@ app.MapLegalDocumentEndpoints();
 app.MapMailRuleEndpoints();
 app.MapEmailOutboxEndpoints();
 app.MapRuntimeConfigEndpoints();
+app.MapExamEndpoints();
 
 app.Run();

@@ -3,6 +3,7 @@ namespace Junior.Datarouter.Models;
 public class Venue
 {
     public int VenueId { get; set; }
+    public string Name { get; set; } = "";
     public ICollection<Room> Rooms { get; set; } = new List<Room>();
     public ICollection<Exam> Exams { get; set; } = new List<Exam>();
 }
@@ -41,6 +42,15 @@ public class Exam
     public Language? Language { get; set; }
     public int? VenueId { get; set; }
     public Venue? Venue { get; set; }
+    public DateTime? LabTime { get; set; }
+    public DateTime? WriTime { get; set; }
+    public DateTime? OrlTime { get; set; }
+    public int? WriMaxPoint { get; set; }
+    public int? OrlMaxPoint { get; set; }
+    public int? Price { get; set; }
+    public string? Note { get; set; }
+    public bool Active { get; set; }
+    public bool IsPrivate { get; set; }
     public string? ResultsLockedBy { get; set; }
     public byte[]? RowVersion { get; set; }
     public ICollection<Group> Groups { get; set; } = new List<Group>();

@@ -263,7 +263,8 @@ namespace Junior.Datarouter.Migrations
                 columns: table => new
                 {
                     VenueId = table.Column<int>(type: "INTEGER", nullable: false)
-                        .Annotation("Sqlite:Autoincrement", true)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    Name = table.Column<string>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -387,6 +388,15 @@ namespace Junior.Datarouter.Migrations
                     ExamDate = table.Column<DateTime>(type: "TEXT", nullable: true),
                     LanguageId = table.Column<int>(type: "INTEGER", nullable: true),
                     VenueId = table.Column<int>(type: "INTEGER", nullable: true),
+                    LabTime = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    WriTime = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    OrlTime = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    WriMaxPoint = table.Column<int>(type: "INTEGER", nullable: true),
+                    OrlMaxPoint = table.Column<int>(type: "INTEGER", nullable: true),
+                    Price = table.Column<int>(type: "INTEGER", nullable: true),
+                    Note = table.Column<string>(type: "TEXT", nullable: true),
+                    Active = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsPrivate = table.Column<bool>(type: "INTEGER", nullable: false),
                     ResultsLockedBy = table.Column<string>(type: "TEXT", maxLength: 256, nullable: true),
                     RowVersion = table.Column<byte[]>(type: "BLOB", rowVersion: true, nullable: true)
                 },
