@@ -1,4 +1,4 @@
-using System.Net.Http.Json;
+using System.Text.Json;
 
 namespace Junior.Operations.Services;
 
@@ -17,16 +17,16 @@ internal static class ApiErrors
         var text = await response.Content.ReadAsStringAsync();
         try
         {
-            var body = System.Text.Json.JsonSerializer.Deserialize<ErrorBody>(text, JsonOptions);
+            var body = JsonSerializer.Deserialize<ErrorBody>(text, JsonOptions);
             if (!string.IsNullOrWhiteSpace(body?.Error)) return body.Error;
         }
-        catch (System.Text.Json.JsonException)
+        catch (JsonException)
         {
         }
         return string.IsNullOrWhiteSpace(text) ? $"HTTP {(int)response.StatusCode} {response.ReasonPhrase}" : text;
     }
 
-    private static readonly System.Text.Json.JsonSerializerOptions JsonOptions = new(System.Text.Json.JsonSerializerDefaults.Web);
+    private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
 
     internal sealed record ErrorBody(string? Error);
 }
