@@ -1,8 +1,12 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Junior.Core.Contracts;
 
 public sealed class ExamGroupDto
 {
     public int Id { get; set; }
+    [Required(ErrorMessage = "A kód megadása kötelező.")]
+    [StringLength(10, ErrorMessage = "A kód legfeljebb 10 karakter lehet.")]
     public string Code { get; set; } = "";
     public string Name { get; set; } = "";
 }

@@ -36,7 +36,7 @@ public sealed class SystemTests(SystemFixture system) : IClassFixture<SystemFixt
         var logs = await Http.GetAsync("/logs/recent");
 
         Assert.Equal("settings", health!.Component);
-        Assert.Equal(["datarouter", "datarouter"], routing!.Targets.Select(t => t.Name));
+        Assert.Equal(["datarouter"], routing!.Targets.Select(t => t.Name));
         Assert.Equal("settings", changelog!.Module);
         Assert.Equal(HttpStatusCode.OK, logs.StatusCode);
         Assert.Contains(typeof(ModuleDirectory).Assembly.GetManifestResourceNames(), n => n.EndsWith("CHANGELOG.md"));

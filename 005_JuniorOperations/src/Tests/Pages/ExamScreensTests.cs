@@ -27,7 +27,7 @@ public sealed class ExamGroupsTests(SystemFixture system) : ScreenContext(system
     }
 
     [Fact]
-    public void A_duplicate_or_empty_group_code_shows_the_servers_message()
+    public void A_duplicate_code_shows_the_servers_message_and_a_blank_one_is_refused_before_any_call()
     {
         var cut = Render<ExamGroups>();
         cut.WaitForAssertion(() => Assert.Contains("<strong>H</strong>", cut.Markup), Wait);
@@ -40,7 +40,8 @@ public sealed class ExamGroupsTests(SystemFixture system) : ScreenContext(system
         Act(cut, () => cut.FindAll("input.form-control")[0].Change(" "));
         cut.WaitForAssertion(() => Assert.Equal(" ", cut.FindAll("input.form-control")[0].GetAttribute("value")), Wait);
         Act(cut, () => cut.Find("form").Submit());
-        cut.WaitForAssertion(() => Assert.Contains("Hiba mentéskor: A kód megadása kötelező.", cut.Markup), Wait);
+        cut.WaitForAssertion(() => Assert.Contains("A kód megadása kötelező.", cut.Markup), Wait);
+        Assert.DoesNotContain("Hiba mentéskor: A kód", cut.Markup);
     }
 
 }
