@@ -13,10 +13,10 @@ namespace Junior.Datarouter.Endpoints;
 public static class EmailOutboxEndpoints
 {
     /// <summary>After this many failed attempts a message is stuck until someone retries it.</summary>
-    public const int MaxAttempts = 5;
+    private const int MaxAttempts = 5;
 
     /// <summary>RuntimeSettings row of the pause switch ("true" while sending is paused).</summary>
-    public const string PausedKey = "EmailOutbox:Paused";
+    private const string PausedKey = "EmailOutbox:Paused";
 
     private static readonly Dictionary<string, Expression<Func<EmailOutbox, bool>>> StatusFilters = new()
     {
@@ -26,7 +26,7 @@ public static class EmailOutboxEndpoints
         ["pending"] = m => m.SentAt == null && m.AttemptCount == 0,
     };
 
-    public static string StatusOf(EmailOutbox m) =>
+    private static string StatusOf(EmailOutbox m) =>
         m.SentAt != null ? "sent"
         : m.AttemptCount >= MaxAttempts ? "stuck"
         : m.AttemptCount > 0 ? "retrying"
