@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Text.Json;
 using Junior.Core.Contracts;
 using Junior.Core.Hosting;
 using Microsoft.Extensions.Configuration;
@@ -52,13 +53,13 @@ public sealed class ChangelogAggregatorService
                     byModule[target.Name] = dto;
                 }
             }
-            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or OperationCanceledException)
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or OperationCanceledException or JsonException)
             {
                 // Egy modul hibás válasza nem boríthatja az egész összefűzést:
                 // a modal szekciója jelzi a hibát.
                 byModule[target.Name] = new ModuleChangelogDto
                 {
-                    Module = target.Name, Error = ex is HttpRequestException ? "nem elérhető" : "időtúllépés",
+                    Module = target.Name, Error = ex is HttpRequestException ? "nem elérhető" : ex is JsonException ? "hibás válasz" : "időtúllépés",
                 };
             }
         }

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Text.Json;
 using Junior.Core.Contracts;
 using Junior.Core.Logging;
 using Microsoft.Extensions.Logging;
@@ -87,11 +88,11 @@ public sealed class ModuleLogsService
 							?? [];
 		}
 		catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException
-				or OperationCanceledException)
+				or OperationCanceledException or JsonException)
 		{
 			// Failures are reported in the result instead of thrown, so one dead module does not
 			// break the page; cancellation is reported as a timeout.
-			result.Error = ex is HttpRequestException ? "nem elérhető" : "időtúllépés";
+			result.Error = ex is HttpRequestException ? "nem elérhető" : ex is JsonException ? "hibás válasz" : "időtúllépés";
 		}
 
 		return result;

@@ -49,8 +49,9 @@ public sealed class RuntimeConfigService
 		// Unlike the getters, failed writes throw rather than return null.
 		resp.EnsureSuccessStatusCode();
 
-		RateLimitConfigDto? updated =
-				await resp.Content.ReadFromJsonAsync<RateLimitConfigDto>(
+		RateLimitConfigDto? updated = resp.Content.Headers.ContentLength == 0
+				? null
+				: await resp.Content.ReadFromJsonAsync<RateLimitConfigDto>(
 						cancellationToken: ct);
 		// If the module echoes no body, the submitted values are returned as if applied.
 		return updated ?? dto;
@@ -84,8 +85,9 @@ public sealed class RuntimeConfigService
 				cancellationToken: ct);
 		resp.EnsureSuccessStatusCode();
 
-		SecurityPolicyDto? updated =
-				await resp.Content.ReadFromJsonAsync<SecurityPolicyDto>(
+		SecurityPolicyDto? updated = resp.Content.Headers.ContentLength == 0
+				? null
+				: await resp.Content.ReadFromJsonAsync<SecurityPolicyDto>(
 						cancellationToken: ct);
 		return updated ?? dto;
 	}

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Reflection;
+using System.Text.Json;
 using Junior.Core.Contracts;
 
 namespace Junior.Settings.Services;
@@ -75,9 +76,9 @@ public sealed class SystemStatusService
 			status.StartedAtUtc = report?.StartedAtUtc;
 		}
 		catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException
-				or OperationCanceledException)
+				or OperationCanceledException or JsonException)
 		{
-			status.Error = ex is HttpRequestException ? "nem elérhető" : "időtúllépés";
+			status.Error = ex is HttpRequestException ? "nem elérhető" : ex is JsonException ? "hibás válasz" : "időtúllépés";
 		}
 
 		return status;

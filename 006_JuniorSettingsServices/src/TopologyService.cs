@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Text.Json;
 using Junior.Core.Contracts;
 using Junior.Core.Hosting;
 using Microsoft.AspNetCore.Routing;
@@ -56,10 +57,10 @@ public sealed class TopologyService
             node.Targets = info?.Targets ?? [];
             node.Endpoints = info?.Endpoints ?? [];
         }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or OperationCanceledException)
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or OperationCanceledException or JsonException)
         {
-            // Transport failures get one message, and any cancellation gets the other.
-            node.Error = ex is HttpRequestException ? "nem elérhető" : "időtúllépés";
+            // Transport failures, malformed bodies and cancellations each get their own message.
+            node.Error = ex is HttpRequestException ? "nem elérhető" : ex is JsonException ? "hibás válasz" : "időtúllépés";
         }
         return node;
     }

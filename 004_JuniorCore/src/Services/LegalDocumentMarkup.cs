@@ -131,9 +131,10 @@ public static partial class LegalDocumentMarkup
     private static partial Regex NumberedRegex();
 
     /// <summary>
-    /// Labelled links accept http, https and mailto. Bare links accept only http and https.
+    /// Labelled links accept http, https and mailto. Bare links accept only http and https, and
+    /// end before an encoded bracket or quotation mark.
     /// </summary>
-    [GeneratedRegex(@"\[(?<label>[^\]]+)\]\((?<url>(?:https?://|mailto:)[^\s()]+)\)|(?<bare>https?://[^\s<]+)")]
+    [GeneratedRegex(@"\[(?<label>[^\]]+)\]\((?<url>(?:https?://|mailto:)[^\s()]+)\)|(?<bare>https?://(?:(?!&(?:lt|gt|quot|#39);)[^\s<])+)")]
     private static partial Regex LinkRegex();
 
     [GeneratedRegex(@"\*\*(.+?)\*\*")]

@@ -90,6 +90,36 @@ public sealed class SystemTests(SystemFixture system) : IClassFixture<SystemFixt
         Assert.Equal("nem elérhető", changelog!.Modules[1].Error);
     }
 
+    [Fact]
+    public async Task A_module_answering_malformed_or_empty_bodies_is_reported_not_thrown()
+    {
+        using var settings = new SettingsHost(() => new Garbled());
+        var http = settings.Client();
+
+        var status = await http.GetFromJsonAsync<SystemStatusDto>("/api/system/status");
+        var topology = await http.GetFromJsonAsync<SystemTopologyDto>("/api/system/topology");
+        var logs = await http.GetFromJsonAsync<ModuleLogsDto>("/api/system/logs/datarouter");
+        var changelog = await http.GetFromJsonAsync<SystemChangelogDto>("/api/system/changelog");
+        var limits = await http.PutAsJsonAsync("/api/system/rate-limits/datarouter", new RateLimitConfigDto { PermitLimit = 7, WindowSeconds = 30 });
+        var policy = await http.PutAsJsonAsync("/api/system/security-policy/datarouter", new SecurityPolicyDto { MaxFailedAttempts = 3, LockoutMinutes = 10 });
+
+        Assert.Equal((false, "hibás válasz"), (status!.Modules[1].Reachable, status.Modules[1].Error));
+        Assert.Equal("hibás válasz", topology!.Nodes[1].Error);
+        Assert.Equal("hibás válasz", logs!.Error);
+        Assert.Equal("hibás válasz", changelog!.Modules[1].Error);
+        Assert.Equal(7, (await limits.Content.ReadFromJsonAsync<RateLimitConfigDto>())!.PermitLimit);
+        Assert.Equal(3, (await policy.Content.ReadFromJsonAsync<SecurityPolicyDto>())!.MaxFailedAttempts);
+    }
+
+    /// <summary>A module that answers reads with plain text and accepts writes with no body.</summary>
+    private sealed class Garbled : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>
+            Task.FromResult(request.Method == HttpMethod.Get
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("OK") }
+                : new HttpResponseMessage(HttpStatusCode.NoContent));
+    }
+
     private sealed class Unreachable : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>

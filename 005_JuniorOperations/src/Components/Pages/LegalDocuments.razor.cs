@@ -494,9 +494,10 @@ public class LegalDocuments : ComponentBase
                     // Both the cached list and Viewing point at the old list's row objects.
                     // Viewing is matched by reference, so a reloaded list would never match the
                     // old Viewing object. Clearing both forces a fresh fetch and closes the
-                    // reader.
+                    // reader; the panel closes too, so the next open fetches the list.
                     d.History = null; // reload lazily on next open
                     d.Viewing = null;
+                    d.ShowHistory = false;
                     statusKind = "success";
                     statusMessage = changed
                         ? $"{DocLabel(key)}: {LegalDocumentKeys.VersionLabel(doc.Version)} közzétéve."
