@@ -21,7 +21,7 @@ public static class ChangelogEndpoint
         var version = (asm?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
                        ?.InformationalVersion ?? asm?.GetName().Version?.ToString()) ?? "unknown";
         // A build-metaadatot (a + utáni részt) levágjuk, csak a verziószám marad.
-        version = (version ?? "unknown").Split('+')[0];
+        version = version.Split('+')[0];
         return new ModuleChangelogDto
         {
             Module = component,
@@ -48,7 +48,7 @@ public static class ChangelogEndpoint
         if (resource is null) return null;
         using var stream = asm.GetManifestResourceStream(resource);
         if (stream is null) return null;
-        using var reader = new StreamReader(stream!);
+        using var reader = new StreamReader(stream);
         return reader.ReadToEnd();
     }
 }

@@ -26,7 +26,7 @@ public static class RoutingEndpoint
                     // missing URL are omitted.
                     var b = config[$"{section}:BaseUrl"];
                     if (!string.IsNullOrWhiteSpace(b))
-                        targets.Add(new RoutingTargetDto { Name = name, BaseUrl = b! });
+                        targets.Add(new RoutingTargetDto { Name = name, BaseUrl = b });
                 }
                 system("datarouter", "Datarouter");
                 system("settings", "Settings");
@@ -38,7 +38,7 @@ public static class RoutingEndpoint
                     // Module entries need both Name and BaseUrl. Incomplete entries are skipped
                     // without a message.
                     if (!string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(baseUrl))
-                        targets.Add(new RoutingTargetDto { Name = name!, BaseUrl = baseUrl! });
+                        targets.Add(new RoutingTargetDto { Name = name, BaseUrl = baseUrl });
                 }
                 return Results.Ok(new RoutingInfoDto
                 {

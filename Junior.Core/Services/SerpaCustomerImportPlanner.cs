@@ -6,7 +6,7 @@ namespace Junior.Core.Services;
 /// Server-side classification of incoming Serpa customers against the
 /// user's existing ones: the staged plan decides what the confirm step
 /// inserts/updates/deletes, so classification must happen server-side
-/// (decision D5) — never trust client-sent plans.
+/// — never trust client-sent plans.
 /// </summary>
 public static class SerpaCustomerImportPlanner
 {

@@ -9,7 +9,7 @@ public sealed record ReconciliationResult(
     IReadOnlyList<BatchSuggestion> Suggestions);
 
 /// <summary>
-/// Szabatott összerendelő (PLAN_DATAROUTER_FEJLESZTES.md 1.6.1).
+/// Szabatott összerendelő.
 /// Három stratégia, sorrendben:
 ///   1. a tárgy szabatott azonosítója egyezik egy nyitott gyűjtemény
 ///      azonosítójával, és az összeg is egyezik        → AutoPay
@@ -63,7 +63,7 @@ public sealed class StmReconciler
             }
         }
 
-        // 2) Fuzzy pontozás — DOB > név > összeg (1.6.1 súlyozás)
+        // 2) Fuzzy pontozás — DOB > név > összeg
         var scored = openBatches
             .Select(b => Score(tx, b))
             .Where(s => s.Score >= SuggestionFloor)
