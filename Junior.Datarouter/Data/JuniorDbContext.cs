@@ -423,7 +423,6 @@ namespace Junior.Datarouter.Data
                 // Two publishes from the same base version collide here; the loser gets stale_version.
                 e.HasIndex(x => new { x.DocumentKey, x.Version }).IsUnique();
             });
-
-}
+        }
     }
 }

@@ -19,8 +19,8 @@ public static class GdprEndpoints
                 return Results.Ok(new List<GdprSubjectSummaryDto>());
 
             await using var db = await dbFactory.CreateDbContextAsync(ct);
-            var ctx = await db.Candidates.AsNoTracking()
-                .Where(c => c.Name.Contains(term!) || (c.Email != null && c.Email.Contains(term!)))
+            var subjects = await db.Candidates.AsNoTracking()
+                .Where(c => c.Name.Contains(term) || (c.Email != null && c.Email.Contains(term)))
                 .OrderBy(c => c.Name)
                 .Take(50)
                 .Select(c => new GdprSubjectSummaryDto
@@ -33,7 +33,7 @@ public static class GdprEndpoints
                     HasParent = c.ParentId != null,
                     AnonymizedAt = c.AnonymizedAt
                 }).ToListAsync(ct);
-            return Results.Ok(ctx);
+            return Results.Ok(subjects);
         });
 
         app.MapGet("/api/gdpr/subjects/{id:int}/history", async (int id, IDbContextFactory<JuniorDbContext> dbFactory, CancellationToken ct) =>
@@ -73,7 +73,7 @@ public static class GdprEndpoints
             db.AuditLogs.Add(new AuditLog
             {
                 TimestampUtc = DateTime.UtcNow,
-                Actor = Services.AuditActor.Value,
+                Actor = AuditActor.Value,
                 Action = "gdpr.export",
                 TargetType = nameof(Candidate),
                 TargetId = id.ToString(),
@@ -97,7 +97,7 @@ public static class GdprEndpoints
             if (candidate is null) return Results.NotFound();
 
             var now = DateTime.UtcNow;
-            var was = GdprAnonymizer.IsAnonymized(candidate);
+            var wasAnonymized = GdprAnonymizer.IsAnonymized(candidate);
             var candidateDone = GdprAnonymizer.AnonymizeCandidate(candidate, now);
 
             // Anonymize the shared parent only when no other non-anonymized
@@ -106,9 +106,9 @@ public static class GdprEndpoints
             var parentDone = false;
             if (parent is not null && !GdprAnonymizer.IsAnonymized(parent))
             {
-                var soleFigure = !await db.Candidates.AnyAsync(
+                var onlyRemainingChild = !await db.Candidates.AnyAsync(
                     c => c.ParentId == parent.ParentId && c.CandidateId != id && c.AnonymizedAt == null, ct);
-                if (soleFigure)
+                if (onlyRemainingChild)
                     parentDone = GdprAnonymizer.AnonymizeParent(parent, now);
             }
 
@@ -117,7 +117,7 @@ public static class GdprEndpoints
                 db.AuditLogs.Add(new AuditLog
                 {
                     TimestampUtc = now,
-                    Actor = Services.AuditActor.Value,
+                    Actor = AuditActor.Value,
                     // Leaves a trail that this deletion happened and by whom.
                     Action = "gdpr.anonymize",
                     TargetType = nameof(Candidate),
@@ -134,7 +134,7 @@ public static class GdprEndpoints
                 CandidateId = id,
                 CandidateAnonymized = candidateDone,
                 ParentAnonymized = parentDone,
-                AlreadyAnonymized = was,
+                AlreadyAnonymized = wasAnonymized,
                 AnonymizedAt = candidate.AnonymizedAt
             });
         });

@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 namespace Junior.Datarouter.Endpoints;
 
 /// <summary>
-/// The legal-documents API: publish/read the EULA and privacy policy.
+/// The legal-documents API: publish/read the privacy policy and the exam rules.
 /// Reading the current version of one document requires the "component-public"
 /// policy; publishing a new version is versioned and guarded against stale edits.
 /// </summary>
