@@ -42,7 +42,7 @@ public static class SerpaWorkbookWriter
             szamla.Cell(r, 2).Value = inv.CustomerCode;
             szamla.Cell(r, 3).Value = "Normál";                       // Számla típus
             szamla.Cell(r, 4).Value = "Átutalás";                     // Fizetési mód
-            szamla.Cell(r, 5).Value = int.Parse("1");                 // Bankszámla kód
+            szamla.Cell(r, 5).Value = 1;                              // Bankszámla kód
             szamla.Cell(r, 6).Value = inv.InvoiceDate.ToDateTime(TimeOnly.MinValue);      // Számla kelte
             szamla.Cell(r, 7).Value = inv.PerformanceDate.ToDateTime(TimeOnly.MinValue);  // Teljesítés kelte
             // The gross amount is converted to net before writing, because this column holds the
@@ -57,10 +57,10 @@ public static class SerpaWorkbookWriter
             szamla.Cell(r, 14).Value = "Normál";                      // Áfa analitika1
             szamla.Cell(r, 15).Value = "Normál";                      // Áfa analitika2
             // The VAT rate is fixed at 27 for every row.
-            szamla.Cell(r, 16).Value = 27m;                           // Áfa %
-            szamla.Cell(r, 17).Value = int.Parse("92143");            // Árbevétel főkönyvi szám
-            szamla.Cell(r, 18).Value = int.Parse("4671");             // Áfa főkönyvi szám
-            szamla.Cell(r, 19).Value = int.Parse("3111");             // Elszámolási főkönyvi szám
+            szamla.Cell(r, 16).Value = SerpaInvoiceFormat.VatPercent; // Áfa %
+            szamla.Cell(r, 17).Value = 92143;                         // Árbevétel főkönyvi szám
+            szamla.Cell(r, 18).Value = 4671;                          // Áfa főkönyvi szám
+            szamla.Cell(r, 19).Value = 3111;                          // Elszámolási főkönyvi szám
             szamla.Cell(r, 20).Value = 1;                             // Mennyiség
             r++;
         }
