@@ -30,7 +30,7 @@ public sealed class ChangelogAggregatorService
         SystemChangelogDto result = new() { SystemRelease = _config["System:Release"] ?? "" };
 
         // Saját changelog: helyben olvasva, HTTP-hívás nélkül.
-        Dictionary<string, Junior.Core.Contracts.ModuleChangelogDto?> byModule = new(StringComparer.OrdinalIgnoreCase)
+        Dictionary<string, ModuleChangelogDto?> byModule = new(StringComparer.OrdinalIgnoreCase)
         {
             ["settings"] = ChangelogEndpoint.Read("settings"),
         };

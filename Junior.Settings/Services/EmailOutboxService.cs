@@ -33,24 +33,23 @@ public sealed class EmailOutboxService
 	{
 		// Only non-blank filters are sent; take is always sent, so the remote side never has to
 		// default it.
-		List<string> q2 = [];
-		if (!string.IsNullOrWhiteSpace(value: status))
-			q2.Add(item: "status=" + Uri.EscapeDataString(stringToEscape: status));
-		if (!string.IsNullOrWhiteSpace(value: q))
-			q2.Add(item: "q=" + Uri.EscapeDataString(stringToEscape: q));
-		if (!string.IsNullOrWhiteSpace(value: ruleKey))
-			q2.Add(item: "ruleKey=" + Uri.EscapeDataString(stringToEscape: ruleKey));
+		List<string> query = [];
+		if (!string.IsNullOrWhiteSpace(status))
+			query.Add("status=" + Uri.EscapeDataString(status));
+		if (!string.IsNullOrWhiteSpace(q))
+			query.Add("q=" + Uri.EscapeDataString(q));
+		if (!string.IsNullOrWhiteSpace(ruleKey))
+			query.Add("ruleKey=" + Uri.EscapeDataString(ruleKey));
 		// Dates go out as day only, so from=2024-03-05 14:30 is sent as from=2024-03-05 and the
 		// time of day is dropped.
 		if (from.HasValue)
-			q2.Add(item: $"from={from:yyyy-MM-dd}");
+			query.Add($"from={from:yyyy-MM-dd}");
 		if (to.HasValue)
-			q2.Add(item: $"to={to:yyyy-MM-dd}");
-		q2.Add(item: $"take={take}");
+			query.Add($"to={to:yyyy-MM-dd}");
+		query.Add($"take={take}");
 
 		EmailOutboxMonitorDto? dto = await Client().GetFromJsonAsync<EmailOutboxMonitorDto>(
-				requestUri: "/api/email-outbox/monitor?" + string.Join(separator: '&',
-						values: q2), cancellationToken: ct);
+				"/api/email-outbox/monitor?" + string.Join('&', query), ct);
 		// An empty body yields an empty monitor rather than null, so callers never need a null
 		// check.
 		return dto ?? new();
@@ -58,25 +57,20 @@ public sealed class EmailOutboxService
 
 	public async Task<EmailOutboxDetailDto?> GetDetailAsync(int id, CancellationToken ct)
 	{
-		using HttpResponseMessage resp = await Client().GetAsync(
-				requestUri: $"/api/email-outbox/{id}/detail", cancellationToken: ct);
+		using HttpResponseMessage resp = await Client().GetAsync($"/api/email-outbox/{id}/detail", ct);
 
 		// A missing message maps to null; any other non-success status throws.
 		if (resp.StatusCode == HttpStatusCode.NotFound)
 			return null;
 		resp.EnsureSuccessStatusCode();
 
-		EmailOutboxDetailDto? detail =
-				await resp.Content.ReadFromJsonAsync<EmailOutboxDetailDto>(
-						cancellationToken: ct);
-		return detail;
+		return await resp.Content.ReadFromJsonAsync<EmailOutboxDetailDto>(ct);
 	}
 
 	public async Task<bool> RetryAsync(int id, CancellationToken ct)
 	{
 		using HttpResponseMessage resp = await Client().PostAsync(
-				requestUri: $"/api/email-outbox/{id}/retry", content: null,
-				cancellationToken: ct);
+				$"/api/email-outbox/{id}/retry", content: null, ct);
 		// Retry, cancel and pause report success only as a bool and never throw on an HTTP error
 		// status.
 		return resp.IsSuccessStatusCode;
@@ -84,26 +78,22 @@ public sealed class EmailOutboxService
 
 	public async Task<bool> CancelAsync(int id, CancellationToken ct)
 	{
-		using HttpResponseMessage resp = await Client().DeleteAsync(
-				requestUri: $"/api/email-outbox/{id}", cancellationToken: ct);
+		using HttpResponseMessage resp = await Client().DeleteAsync($"/api/email-outbox/{id}", ct);
 		return resp.IsSuccessStatusCode;
 	}
 
 	public async Task<bool> SetPausedAsync(bool paused, CancellationToken ct)
 	{
 		using HttpResponseMessage resp = await Client().PostAsJsonAsync(
-				requestUri: "/api/email-outbox/pause", value: new EmailPauseRequest {
-						Paused = paused}, cancellationToken: ct);
+				"/api/email-outbox/pause", new EmailPauseRequest { Paused = paused }, ct);
 		return resp.IsSuccessStatusCode;
 	}
 
 	private HttpClient Client()
 	{
-		ModuleTarget? target = directory.Find(name: DatarouterModule);
+		ModuleTarget? target = directory.Find(DatarouterModule);
 		if (target is null)
-			throw new InvalidOperationException(
-					message: "Datarouter module target is not configured.");
-		return httpFactory.CreateClient(
-				name: ModuleDirectory.ClientName(module: target.Name));
+			throw new InvalidOperationException("Datarouter module target is not configured.");
+		return httpFactory.CreateClient(ModuleDirectory.ClientName(target.Name));
 	}
 }

@@ -29,11 +29,8 @@ public sealed class GdprService
 		HttpClient? http = Client();
 		if (http is null)
 			return [];
-		List<GdprSubjectSummaryDto>? dto =
-				await http.GetFromJsonAsync<List<GdprSubjectSummaryDto>>(
-						requestUri: "/api/gdpr/subjects?q=" + Uri.EscapeDataString(
-								stringToEscape: q ?? ""), cancellationToken: ct);
-		return dto ?? [];
+		return await http.GetFromJsonAsync<List<GdprSubjectSummaryDto>>(
+				"/api/gdpr/subjects?q=" + Uri.EscapeDataString(q ?? ""), ct) ?? [];
 	}
 
 	public async Task<GdprSubjectExportDto?> PreviewAsync(int id, CancellationToken ct)
@@ -41,18 +38,14 @@ public sealed class GdprService
 		HttpClient? http = Client();
 		if (http is null)
 			return null;
-		using HttpResponseMessage resp = await http.GetAsync(
-				requestUri: $"/api/gdpr/subjects/{id}", cancellationToken: ct);
+		using HttpResponseMessage resp = await http.GetAsync($"/api/gdpr/subjects/{id}", ct);
 
 		// NotFound is checked first so an unknown subject is null, not an exception.
 		if (resp.StatusCode == HttpStatusCode.NotFound)
 			return null;
 		resp.EnsureSuccessStatusCode();
 
-		GdprSubjectExportDto? dto =
-				await resp.Content.ReadFromJsonAsync<GdprSubjectExportDto>(
-						cancellationToken: ct);
-		return dto;
+		return await resp.Content.ReadFromJsonAsync<GdprSubjectExportDto>(ct);
 	}
 
 	public async Task<List<GdprSubjectEventDto>> HistoryAsync(int id, CancellationToken ct)
@@ -60,10 +53,8 @@ public sealed class GdprService
 		HttpClient? http = Client();
 		if (http is null)
 			return [];
-		List<GdprSubjectEventDto>? dto =
-				await http.GetFromJsonAsync<List<GdprSubjectEventDto>>(
-						requestUri: $"/api/gdpr/subjects/{id}/history", cancellationToken: ct);
-		return dto ?? [];
+		return await http.GetFromJsonAsync<List<GdprSubjectEventDto>>(
+				$"/api/gdpr/subjects/{id}/history", ct) ?? [];
 	}
 
 	public async Task<GdprSubjectExportDto?> ExportAsync(
@@ -76,19 +67,15 @@ public sealed class GdprService
 			return null;
 
 		using HttpResponseMessage resp = await http.PostAsJsonAsync(
-				requestUri: $"/api/gdpr/subjects/{id}/export", value: req,
-				cancellationToken: ct);
+				$"/api/gdpr/subjects/{id}/export", req, ct);
 		// Order matters: NotFound becomes null, BadRequest becomes GdprRequestRejectedException
 		// carrying the remote message, and only then do other failures throw HttpRequestException.
 		if (resp.StatusCode == HttpStatusCode.NotFound)
 			return null;
-		await ThrowIfRejectedAsync(resp: resp, ct: ct);
+		await ThrowIfRejectedAsync(resp, ct);
 		resp.EnsureSuccessStatusCode();
 
-		GdprSubjectExportDto? dto =
-				await resp.Content.ReadFromJsonAsync<GdprSubjectExportDto>(
-						cancellationToken: ct);
-		return dto;
+		return await resp.Content.ReadFromJsonAsync<GdprSubjectExportDto>(ct);
 	}
 
 	public async Task<GdprAnonymizeResultDto?> AnonymizeAsync(
@@ -101,17 +88,13 @@ public sealed class GdprService
 			return null;
 
 		using HttpResponseMessage resp = await http.PostAsJsonAsync(
-				requestUri: $"/api/gdpr/subjects/{id}/anonymize", value: req,
-				cancellationToken: ct);
+				$"/api/gdpr/subjects/{id}/anonymize", req, ct);
 		if (resp.StatusCode == HttpStatusCode.NotFound)
 			return null;
-		await ThrowIfRejectedAsync(resp: resp, ct: ct);
+		await ThrowIfRejectedAsync(resp, ct);
 		resp.EnsureSuccessStatusCode();
 
-		GdprAnonymizeResultDto? dto =
-				await resp.Content.ReadFromJsonAsync<GdprAnonymizeResultDto>(
-						cancellationToken: ct);
-		return dto;
+		return await resp.Content.ReadFromJsonAsync<GdprAnonymizeResultDto>(ct);
 	}
 
 	/// <summary>
@@ -125,18 +108,16 @@ public sealed class GdprService
 		if (resp.StatusCode != HttpStatusCode.BadRequest)
 			return;
 
-		GdprGateError? error = await resp.Content.ReadFromJsonAsync<GdprGateError>(
-				cancellationToken: ct);
-		throw new GdprRequestRejectedException(
-				message: error?.Error ?? "A kérés elutasítva.");
+		GdprGateError? error = await resp.Content.ReadFromJsonAsync<GdprGateError>(ct);
+		throw new GdprRequestRejectedException(error?.Error ?? "A kérés elutasítva.");
 	}
 
 	private HttpClient? Client()
 	{
-		ModuleTarget? target = directory.Find(name: Module);
+		ModuleTarget? target = directory.Find(Module);
 		return target is null
 				? null
-				: httpFactory.CreateClient(name: ModuleDirectory.ClientName(module: target.Name));
+				: httpFactory.CreateClient(ModuleDirectory.ClientName(target.Name));
 	}
 
 	private sealed record GdprGateError(string Error);

@@ -24,15 +24,12 @@ public sealed class MailRuleService
 
 	public async Task<List<MailRuleDto>> ListAsync(CancellationToken ct)
 	{
-		List<MailRuleDto>? rules = await Client().GetFromJsonAsync<List<MailRuleDto>>(
-				requestUri: "/api/mail-rules", cancellationToken: ct);
-		return rules ?? [];
+		return await Client().GetFromJsonAsync<List<MailRuleDto>>("/api/mail-rules", ct) ?? [];
 	}
 
 	public async Task<MailRuleDto?> CreateAsync(MailRuleSaveDto dto, CancellationToken ct)
 	{
-		using HttpResponseMessage resp = await Client().PostAsJsonAsync(
-				requestUri: "/api/mail-rules", value: dto, cancellationToken: ct);
+		using HttpResponseMessage resp = await Client().PostAsJsonAsync("/api/mail-rules", dto, ct);
 
 		// A BadRequest is treated as a validation failure and returned as null, so callers cannot
 		// tell it from an empty body.
@@ -40,9 +37,7 @@ public sealed class MailRuleService
 			return null;
 		resp.EnsureSuccessStatusCode();
 
-		MailRuleDto? rule = await resp.Content.ReadFromJsonAsync<MailRuleDto>(
-				cancellationToken: ct);
-		return rule;
+		return await resp.Content.ReadFromJsonAsync<MailRuleDto>(ct);
 	}
 
 	public async Task<MailRuleDto?> UpdateAsync(
@@ -50,34 +45,28 @@ public sealed class MailRuleService
 			MailRuleSaveDto dto,
 			CancellationToken ct)
 	{
-		using HttpResponseMessage resp = await Client().PutAsJsonAsync(
-				requestUri: $"/api/mail-rules/{id}", value: dto, cancellationToken: ct);
+		using HttpResponseMessage resp = await Client().PutAsJsonAsync($"/api/mail-rules/{id}", dto, ct);
 
 		// Validation failures and unknown ids both map to null here.
 		if (resp.StatusCode is HttpStatusCode.BadRequest or HttpStatusCode.NotFound)
 			return null;
 		resp.EnsureSuccessStatusCode();
 
-		MailRuleDto? rule = await resp.Content.ReadFromJsonAsync<MailRuleDto>(
-				cancellationToken: ct);
-		return rule;
+		return await resp.Content.ReadFromJsonAsync<MailRuleDto>(ct);
 	}
 
 	public async Task<bool> DeleteAsync(int id, CancellationToken ct)
 	{
-		using HttpResponseMessage resp = await Client().DeleteAsync(
-				requestUri: $"/api/mail-rules/{id}", cancellationToken: ct);
+		using HttpResponseMessage resp = await Client().DeleteAsync($"/api/mail-rules/{id}", ct);
 		// Any non-success status, including NotFound, returns false.
 		return resp.IsSuccessStatusCode;
 	}
 
 	private HttpClient Client()
 	{
-		ModuleTarget? target = directory.Find(name: DatarouterModule);
+		ModuleTarget? target = directory.Find(DatarouterModule);
 		if (target is null)
-			throw new InvalidOperationException(
-					message: "Datarouter module target is not configured.");
-		return httpFactory.CreateClient(
-				name: ModuleDirectory.ClientName(module: target.Name));
+			throw new InvalidOperationException("Datarouter module target is not configured.");
+		return httpFactory.CreateClient(ModuleDirectory.ClientName(target.Name));
 	}
 }

@@ -23,10 +23,8 @@ public sealed class ModuleDirectory
 
 	public ModuleDirectory(IConfiguration config)
 	{
-		List<ModuleTarget> targets =
-				config.GetSection(key: SectionName).Get<List<ModuleTarget>>()
-						?? [];
-		_targets = targets.Where(predicate: t => t.Name.Length > 0 && t.BaseUrl.Length > 0
+		List<ModuleTarget> targets = config.GetSection(SectionName).Get<List<ModuleTarget>>() ?? [];
+		_targets = targets.Where(t => t.Name.Length > 0 && t.BaseUrl.Length > 0
 				&& t.Audience.Length > 0).ToList();
 	}
 
@@ -35,9 +33,7 @@ public sealed class ModuleDirectory
 	public ModuleTarget? Find(string name)
 	{
 		// Lookup is case-insensitive; with duplicate names the first configured entry wins.
-		return _targets.FirstOrDefault(predicate: t =>
-				string.Equals(a: t.Name, b: name,
-						comparisonType: StringComparison.OrdinalIgnoreCase));
+		return _targets.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
 	}
 
 	/// <summary>

@@ -39,7 +39,7 @@ public sealed class ModuleLogsService
 			{
 				SelfName
 			};
-			names.AddRange(directory.Targets.Select(selector: t => t.Name));
+			names.AddRange(directory.Targets.Select(t => t.Name));
 			return names.AsReadOnly();
 		}
 	}
@@ -52,40 +52,27 @@ public sealed class ModuleLogsService
 	{
 		// The own name is matched before the directory, so a configured module also named
 		// "settings" can never be reached here.
-		if (string.Equals(a: module, b: SelfName,
-				comparisonType: StringComparison.OrdinalIgnoreCase))
+		if (string.Equals(module, SelfName, StringComparison.OrdinalIgnoreCase))
 		{
 			// An unparsable or missing level means no floor, i.e. all levels.
-			LogLevel? floor = Enum.TryParse(
-							value: minLevel, ignoreCase: true,
-							out LogLevel level)
-					? level
-					: null;
-			return new() {
-					Module = SelfName,
-					Entries = ownBuffer.Snapshot(minLevel: floor, take: take
-			)};
+			LogLevel? floor = Enum.TryParse(minLevel, ignoreCase: true, out LogLevel level) ? level : null;
+			return new() { Module = SelfName, Entries = ownBuffer.Snapshot(floor, take) };
 		}
 
-		ModuleTarget? target = directory.Find(name: module);
+		ModuleTarget? target = directory.Find(module);
 		if (target is null)
 			return null;
 
 		ModuleLogsDto result = new() {
 				Module = target.Name
 		};
-		HttpClient http =
-				httpFactory.CreateClient(
-						name: ModuleDirectory.ClientName(module: target.Name));
+		HttpClient http = httpFactory.CreateClient(ModuleDirectory.ClientName(target.Name));
 		try
 		{
 			string query = $"/logs/recent?take={take}" + (minLevel is { Length: > 0 }
-					? "&minLevel=" + Uri.EscapeDataString(stringToEscape: minLevel)
+					? "&minLevel=" + Uri.EscapeDataString(minLevel)
 					: "");
-			result.Entries =
-					await http.GetFromJsonAsync<List<LogEntryDto>>(
-							requestUri: query, cancellationToken: ct)
-							?? [];
+			result.Entries = await http.GetFromJsonAsync<List<LogEntryDto>>(query, ct) ?? [];
 		}
 		catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException
 				or OperationCanceledException or JsonException)

@@ -23,13 +23,11 @@ public sealed class RuntimeConfigService
 			string module,
 			CancellationToken ct)
 	{
-		HttpClient? http = ClientFor(module: module);
+		HttpClient? http = ClientFor(module);
 		if (http is null)
 			return null;
-		RateLimitConfigDto? dto =
-				await http.GetFromJsonAsync<RateLimitConfigDto>(
-						requestUri: "/api/runtime-config/rate-limits",
-						cancellationToken: ct);
+		RateLimitConfigDto? dto = await http.GetFromJsonAsync<RateLimitConfigDto>(
+				"/api/runtime-config/rate-limits", ct);
 		// An empty response body becomes a default config, so null means only an unknown module.
 		return dto ?? new();
 	}
@@ -39,20 +37,18 @@ public sealed class RuntimeConfigService
 			RateLimitConfigDto dto,
 			CancellationToken ct)
 	{
-		HttpClient? http = ClientFor(module: module);
+		HttpClient? http = ClientFor(module);
 		if (http is null)
 			return null;
 
 		using HttpResponseMessage resp = await http.PutAsJsonAsync(
-				requestUri: "/api/runtime-config/rate-limits", value: dto,
-				cancellationToken: ct);
+				"/api/runtime-config/rate-limits", dto, ct);
 		// Unlike the getters, failed writes throw rather than return null.
 		resp.EnsureSuccessStatusCode();
 
 		RateLimitConfigDto? updated = resp.Content.Headers.ContentLength == 0
 				? null
-				: await resp.Content.ReadFromJsonAsync<RateLimitConfigDto>(
-						cancellationToken: ct);
+				: await resp.Content.ReadFromJsonAsync<RateLimitConfigDto>(ct);
 		// If the module echoes no body, the submitted values are returned as if applied.
 		return updated ?? dto;
 	}
@@ -61,14 +57,11 @@ public sealed class RuntimeConfigService
 			string module,
 			CancellationToken ct)
 	{
-		HttpClient? http = ClientFor(module: module);
+		HttpClient? http = ClientFor(module);
 		if (http is null)
 			return null;
-		SecurityPolicyDto? dto =
-				await http.GetFromJsonAsync<SecurityPolicyDto>(
-						requestUri: "/api/runtime-config/security-policy",
-						cancellationToken: ct);
-		return dto ?? new();
+		return await http.GetFromJsonAsync<SecurityPolicyDto>(
+				"/api/runtime-config/security-policy", ct) ?? new();
 	}
 
 	public async Task<SecurityPolicyDto?> SetSecurityPolicyAsync(
@@ -76,27 +69,25 @@ public sealed class RuntimeConfigService
 			SecurityPolicyDto dto,
 			CancellationToken ct)
 	{
-		HttpClient? http = ClientFor(module: module);
+		HttpClient? http = ClientFor(module);
 		if (http is null)
 			return null;
 
 		using HttpResponseMessage resp = await http.PutAsJsonAsync(
-				requestUri: "/api/runtime-config/security-policy", value: dto,
-				cancellationToken: ct);
+				"/api/runtime-config/security-policy", dto, ct);
 		resp.EnsureSuccessStatusCode();
 
 		SecurityPolicyDto? updated = resp.Content.Headers.ContentLength == 0
 				? null
-				: await resp.Content.ReadFromJsonAsync<SecurityPolicyDto>(
-						cancellationToken: ct);
+				: await resp.Content.ReadFromJsonAsync<SecurityPolicyDto>(ct);
 		return updated ?? dto;
 	}
 
 	private HttpClient? ClientFor(string module)
 	{
-		ModuleTarget? target = directory.Find(name: module);
+		ModuleTarget? target = directory.Find(module);
 		return target is null
 				? null
-				: httpFactory.CreateClient(name: ModuleDirectory.ClientName(module: target.Name));
+				: httpFactory.CreateClient(ModuleDirectory.ClientName(target.Name));
 	}
 }

@@ -31,16 +31,15 @@ public sealed class SystemStatusService
 	{
 		// All probes run in parallel; each catches its own network errors, so WhenAll completes
 		// even when modules are down.
-		Task<ModuleStatusDto>[] probes = directory.Targets.Select(selector: t =>
-				ProbeAsync(target: t, ct: ct)).ToArray();
-		ModuleStatusDto[] statuses = await Task.WhenAll(tasks: probes);
+		Task<ModuleStatusDto>[] probes = directory.Targets.Select(t => ProbeAsync(t, ct)).ToArray();
+		ModuleStatusDto[] statuses = await Task.WhenAll(probes);
 
 		SystemStatusDto dto = new() {
 				CheckedAtUtc = DateTime.UtcNow
 		};
 		// This service is always first and always reachable, with zero latency.
-		dto.Modules.Add(item: Self());
-		dto.Modules.AddRange(collection: statuses);
+		dto.Modules.Add(Self());
+		dto.Modules.AddRange(statuses);
 		return dto;
 	}
 
@@ -49,14 +48,11 @@ public sealed class SystemStatusService
 		ModuleStatusDto status = new() {
 				Name = target.Name
 		};
-		HttpClient http =
-				httpFactory.CreateClient(
-						name: ModuleDirectory.ClientName(module: target.Name));
+		HttpClient http = httpFactory.CreateClient(ModuleDirectory.ClientName(target.Name));
 		Stopwatch watch = Stopwatch.StartNew();
 		try
 		{
-			using HttpResponseMessage response =
-					await http.GetAsync(requestUri: "/healthz", cancellationToken: ct);
+			using HttpResponseMessage response = await http.GetAsync("/healthz", ct);
 			watch.Stop();
 			// Latency covers only the response headers, not reading the health body.
 			status.LatencyMs = (int)watch.ElapsedMilliseconds;
@@ -66,9 +62,7 @@ public sealed class SystemStatusService
 				return status;
 			}
 
-			HealthReportDto? report =
-					await response.Content.ReadFromJsonAsync<HealthReportDto>(
-							cancellationToken: ct);
+			HealthReportDto? report = await response.Content.ReadFromJsonAsync<HealthReportDto>(ct);
 			// Reachable is set only after a success status and a read body; a non-success status
 			// leaves it false with the HTTP code as error.
 			status.Reachable = true;
@@ -89,12 +83,10 @@ public sealed class SystemStatusService
 		// Version prefers the informational version, then the assembly version, then "unknown".
 		return new() {
 				Name = "settings", Reachable = true, LatencyMs = 0,
-						Version = Assembly.GetEntryAssembly()
-								?.GetCustomAttribute<AssemblyInformationalVersionAttribute
-										>()?.InformationalVersion
-								?? Assembly.GetEntryAssembly()?.GetName().Version
-										?.ToString() ?? "unknown",
-						StartedAtUtc = StartedAtUtc
+				Version = Assembly.GetEntryAssembly()
+						?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
+						?? Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "unknown",
+				StartedAtUtc = StartedAtUtc
 		};
 	}
 }

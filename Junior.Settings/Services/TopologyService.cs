@@ -6,20 +6,20 @@ using Microsoft.AspNetCore.Routing;
 
 namespace Junior.Settings.Services;
 
-/// <summary>The disclosed system map: every module's routing registration (E‑6).
+/// <summary>The disclosed system map: every module's routing registration.
 /// All modules are referenced (through <see cref="ModuleDirectory"/>), and each
-/// one's <c>GET /system/routing</c> is queried over its facade HTTP client (DIS‑2/5).
+/// one's <c>GET /system/routing</c> is queried over its facade HTTP client.
 /// An unreachable module degrades to an un-reachable node rather than failing the map.
 /// Settings' own registration is read locally.</summary>
 public sealed class TopologyService
 {
-    private readonly IHttpClientFactory http;
+    private readonly IHttpClientFactory httpFactory;
     private readonly ModuleDirectory directory;
     private readonly EndpointDataSource endpoints;
 
     public TopologyService(IHttpClientFactory httpFactory, ModuleDirectory directory, EndpointDataSource endpoints)
     {
-        http = httpFactory;
+        this.httpFactory = httpFactory;
         this.directory = directory;
         this.endpoints = endpoints;
     }
@@ -48,7 +48,7 @@ public sealed class TopologyService
         // Reachable stays false unless the GET succeeds, so a failed node reports only Module and
         // Error.
         var node = new TopologyNodeDto { Module = target.Name };
-        var client = http.CreateClient(ModuleDirectory.ClientName(target.Name));
+        var client = httpFactory.CreateClient(ModuleDirectory.ClientName(target.Name));
         try
         {
             var info = await client.GetFromJsonAsync<RoutingInfoDto>("/system/routing", ct);
