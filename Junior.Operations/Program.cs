@@ -12,8 +12,8 @@ builder.WebHost.UseStaticWebAssets();
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddCascadingAuthenticationState();
 // The sign-in stand-in (stubs/SignIn) signs in the user of the StandInUser settings.
-builder.Services.AddAuthentication(StandInSignInHandler.Scheme)
-    .AddScheme<StandInUserOptions, StandInSignInHandler>(StandInSignInHandler.Scheme,
+builder.Services.AddAuthentication(StandInSignInHandler.SchemeName)
+    .AddScheme<StandInUserOptions, StandInSignInHandler>(StandInSignInHandler.SchemeName,
         o => builder.Configuration.GetSection("StandInUser").Bind(o));
 builder.Services.AddAuthorization(o =>
 {

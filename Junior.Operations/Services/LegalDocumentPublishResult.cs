@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using Junior.Core.Contracts;
 
 namespace Junior.Operations.Services;

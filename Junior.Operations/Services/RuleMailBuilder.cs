@@ -23,7 +23,7 @@ public static class RuleMailBuilder
         IReadOnlyDictionary<string, string>? personTokens = null,
         string fallbackSubject = "Vizsgabeosztás")
     {
-        var tokens = new Dictionary<string, string>(baseTokens) { ["Nev"] = toName };
+        var tokens = new Dictionary<string, string>(baseTokens) { [MailPlaceholders.Nev] = toName };
         // This runs after Nev is set, so a personal "Nev" value replaces the recipient name.
         if (personTokens is not null)
             foreach (var (k, v) in personTokens) tokens[k] = v;

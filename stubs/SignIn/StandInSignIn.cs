@@ -20,7 +20,7 @@ public sealed class StandInUserOptions : AuthenticationSchemeOptions
 public sealed class StandInSignInHandler(IOptionsMonitor<StandInUserOptions> options, ILoggerFactory logger, UrlEncoder encoder)
     : AuthenticationHandler<StandInUserOptions>(options, logger, encoder)
 {
-    public const string Scheme = "StandIn";
+    public const string SchemeName = "StandIn";
 
     /// <summary>The claim the module policies ask for, e.g. module = operations.</summary>
     public const string ModuleClaim = "module";
@@ -30,7 +30,7 @@ public sealed class StandInSignInHandler(IOptionsMonitor<StandInUserOptions> opt
         if (string.IsNullOrWhiteSpace(Options.Name))
             return Task.FromResult(AuthenticateResult.NoResult());
         var claims = Options.Modules.Select(m => new Claim(ModuleClaim, m)).Prepend(new Claim(ClaimTypes.Name, Options.Name));
-        var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, Scheme));
-        return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(principal, Scheme)));
+        var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, SchemeName));
+        return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(principal, SchemeName)));
     }
 }

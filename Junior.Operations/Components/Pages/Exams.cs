@@ -16,7 +16,7 @@ namespace Junior.Operations.Components.Pages;
 /// must stay distinct and keep their order across renders so the diff can match frames.
 /// </summary>
 [Authorize(Policy = "module-operations")]
-[Microsoft.AspNetCore.Components.Route("/exams")]
+[Route("/exams")]
 public class Exams : ComponentBase
 {
     [Inject] private IJuniorApiClient Api { get; set; } = default!;
