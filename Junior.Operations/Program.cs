@@ -21,7 +21,7 @@ builder.Services.AddAuthorization(o =>
     o.AddPolicy("module-settings", p => p.RequireClaim(StandInSignInHandler.ModuleClaim, "settings"));
 });
 
-var componentAuth = builder.Configuration.GetSection("ComponentAuth").Get<ComponentAuthOptions>() ?? new ComponentAuthOptions();
+var componentAuth = builder.Configuration.GetSection(ComponentAuthOptions.SectionName).Get<ComponentAuthOptions>() ?? new ComponentAuthOptions();
 builder.Services.AddSingleton<EntityChangeNotice>();
 builder.Services.AddHttpClient(SettingsApiClient.DatarouterClient,
         c => c.BaseAddress = new Uri(builder.Configuration["Datarouter:BaseUrl"]!))

@@ -5,13 +5,13 @@ using Junior.Core.Contracts;
 using Junior.Settings.Services;
 
 var builder = WebApplication.CreateBuilder(args);
-builder.AddRecentLogs(500);
+builder.AddRecentLogs(RecentLogBuffer.DefaultCapacity);
 builder.AddComponentAuth("junior-settings", true);
 
 // If the ComponentAuth section is missing, default options are used. The same instance goes into
 // every token handler and into the container.
 var componentAuth =
-    builder.Configuration.GetSection("ComponentAuth").Get<ComponentAuthOptions>()
+    builder.Configuration.GetSection(ComponentAuthOptions.SectionName).Get<ComponentAuthOptions>()
     ?? new ComponentAuthOptions();
 builder.Services.AddSingleton(componentAuth);
 builder.Services.AddHttpContextAccessor();
@@ -70,7 +70,7 @@ app.MapGet("/api/system/logs/{module}", async (string module, string? minLevel, 
 {
     // When take is omitted it defaults to 200, and it is kept within 1 to 500. For example, take=0
     // becomes 1 and take=1000 becomes 500.
-    var result = await logs.GetAsync(module, minLevel, Math.Clamp(take ?? 200, 1, 500), ct);
+    var result = await logs.GetAsync(module, minLevel, Math.Clamp(take ?? 200, 1, RecentLogBuffer.DefaultCapacity), ct);
     return result is null ? Results.NotFound() : Results.Ok(result);
 });
 app.MapGet("/api/system/rate-limits/{module}", async (string module, RuntimeConfigService cfg, CancellationToken ct) =>

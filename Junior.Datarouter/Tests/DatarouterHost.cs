@@ -40,7 +40,7 @@ public sealed class DatarouterHost : WebApplicationFactory<JuniorDbContext>
 
     /// <summary>The shared key of the host's own settings.</summary>
     public static ComponentAuthOptions Auth(IServiceProvider services) =>
-        services.GetRequiredService<IConfiguration>().GetSection("ComponentAuth").Get<ComponentAuthOptions>()!;
+        services.GetRequiredService<IConfiguration>().GetSection(ComponentAuthOptions.SectionName).Get<ComponentAuthOptions>()!;
 
     public JuniorDbContext Db() => Services.GetRequiredService<IDbContextFactory<JuniorDbContext>>().CreateDbContext();
 
