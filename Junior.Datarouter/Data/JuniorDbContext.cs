@@ -297,9 +297,9 @@ namespace Junior.Datarouter.Data
                 e.Property(x => x.Recipient).HasMaxLength(40);
                 e.Property(x => x.AttachmentType).HasMaxLength(40);
                 var seedDate = new DateTime(2026, 6, 4, 0, 0, 0, DateTimeKind.Utc);
-                var summaryDate = new DateTime(2026, 6, 10, 0, 0, 0, DateTimeKind.Utc);
+                var scheduleNoticeDate = new DateTime(2026, 6, 10, 0, 0, 0, DateTimeKind.Utc);
                 // 2026-07-06: új beosztási összesítő szabályok (vizsga-napra bontott PDF).
-                var summary2Date = new DateTime(2026, 7, 6, 0, 0, 0, DateTimeKind.Utc);
+                var scheduleSummaryDate = new DateTime(2026, 7, 6, 0, 0, 0, DateTimeKind.Utc);
                 // Rules 2 to 4 all fire on "BeosztasClosed", so that one event queues mail for
                 // candidates, contact teachers and examiners. The {{...}} placeholders in rules 3
                 // and 4 must match the names the sender fills in; an unknown name is not checked
@@ -331,7 +331,7 @@ namespace Junior.Datarouter.Data
                         Subject = "Vizsgabeosztás",
                         Body = "<p>Kedves Vizsgázónk!</p><p>Köszönjük, hogy érdeklődsz Junior vizsgánk iránt. Jelentkezésedet megkaptuk, és mellékletben küldjük a vizsgabeosztásodat.</p><p>Néhány hasznos tipp a vizsgáddal kapcsolatban:</p><ul><li>a vizsgabeosztásban szereplő teremhez érkezz a kezdési időpontodnál 15 perccel korábban</li><li>ne felejts el hozni magaddal személyi igazolványt vagy diákigazolványt</li><li>a vizsgán ne használj se ceruzát, se rotringot, mindig kék vagy fekete tollal írj</li><li>a vizsgán tilos mobiltelefont használni</li><li>a szóbeli vizsga időtartama 7-10 perc, a beszédértés (labor) vizsga időtartama 10 perc, az írásbeli vizsga időtartama 45 perc</li></ul><p>Ha Neked vagy szüleidnek szüksége van igazolásra arról, hogy a vizsgán megjelentél, kérjük, a mellékelt „Vizsgabeosztás” nevű pdf dokumentumot nyomtasd ki, és hozd magaddal. A vizsga után az ügyfélszolgálaton le fogják pecsételni.</p><p>Ha kérdésed van keress minket e-mailen (<a href=\"mailto:info@vizsgakozpont.example\">info@vizsgakozpont.example</a>)</p><p>Szeretettel várunk!</p>",
                         AttachmentName = "Vizsgabeosztás.pdf",
-                        UpdatedAt = summaryDate
+                        UpdatedAt = scheduleNoticeDate
                     },
                     new MailRule {
                         MailRuleId = 3,
@@ -345,7 +345,7 @@ namespace Junior.Datarouter.Data
                         Subject = "Vizsgabeosztás — összesítő ({{VizsgaDatum}}, {{Nyelv}})",
                         Body = "Tisztelt Kapcsolattartó Tanár!\n\nElkészült a(z) {{VizsgaDatum}} napi {{Nyelv}} Junior nyelvvizsga beosztása. Mellékelten küldjük az összesítőt a vizsga paramétereivel (helyszín, kezdési időpontok, névsor és szóbeli sorrend).\n\nHelyszín: {{Helyszin}} ({{HelyszinCim}})\nLétszám: {{Letszam}} fő\nVárható befejezés: {{VizsgaVege}}\n\nÜdvözlettel:\nMinta Vizsgaközpont",
                         AttachmentName = "Vizsgabeosztás összesítő.pdf",
-                        UpdatedAt = summary2Date
+                        UpdatedAt = scheduleSummaryDate
                     },
                     new MailRule {
                         MailRuleId = 4,
@@ -359,7 +359,7 @@ namespace Junior.Datarouter.Data
                         Subject = "Vizsgabeosztás — vizsgáztatói értesítő ({{VizsgaDatum}}, {{Nyelv}})",
                         Body = "Tisztelt Vizsgáztató!\n\nElkészült a(z) {{VizsgaDatum}} napi {{Nyelv}} Junior nyelvvizsga beosztása, a vizsga anyaga felvehető. Mellékelten küldjük az összesítőt a vizsga végső paramétereivel (helyszín, kezdési időpontok, névsor és szóbeli sorrend).\n\nHelyszín: {{Helyszin}} ({{HelyszinCim}})\nLétszám: {{Letszam}} fő\nVárható befejezés: {{VizsgaVege}}\n\nÜdvözlettel:\nMinta Vizsgaközpont",
                         AttachmentName = "Vizsgabeosztás összesítő.pdf",
-                        UpdatedAt = summary2Date
+                        UpdatedAt = scheduleSummaryDate
                     }
                 );
             });
